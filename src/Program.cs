@@ -69,9 +69,14 @@ namespace PdfTools
         // devuelve null para que se le manden los archivos propios.
         private static List<string>? IntentarRecolectar(List<string> propios)
         {
+            // Under Mono a second server with the same name takes the pipe over instead of
+            // throwing, so a lock on a file named like the pipe keeps ownership exclusive.
+            using var cerrojo = new FileStream(Path.Combine(Path.GetTempPath(), NombrePipe + ".lock"),
+                FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
             NamedPipeServerStream pipe;
             try
             {
+                cerrojo.Lock(0, 1);
                 // Only one server instance is allowed, so the second launch to try gets an
                 // IOException here and becomes a sender instead.
                 pipe = new NamedPipeServerStream(NombrePipe,
@@ -98,7 +103,12 @@ namespace PdfTools
                     using var cts = new System.Threading.CancellationTokenSource(resto);
                     try
                     {
-                        pipe.WaitForConnectionAsync(cts.Token).GetAwaiter().GetResult();
+                        var espera = pipe.WaitForConnectionAsync(cts.Token);
+                        // Mono ignores the token once the wait has begun, so the deadline is
+                        // also kept by waiting only for the time that remains.
+                        if (!((IAsyncResult)espera).AsyncWaitHandle.WaitOne(resto))
+                            break;
+                        espera.GetAwaiter().GetResult();
                         using var lector = new StreamReader(pipe, new UTF8Encoding(false),
                             false, 1024, leaveOpen: true);
                         string? ruta;
