@@ -132,8 +132,8 @@ namespace PdfTools
                     }
                     catch (IOException)
                     {
-                        // A broken connection loses only that sender's files; collection
-                        // continues.
+                        // A broken connection fails that sender's drain, so it sends again or
+                        // opens alone; collection continues.
                         try { pipe.Disconnect(); } catch { }
                     }
                 }
@@ -154,6 +154,11 @@ namespace PdfTools
                 foreach (var a in archivos)
                     escritor.WriteLine(a);
                 escritor.Flush();
+                // Stays connected until the owner has read every path: a connection closed before
+                // the owner's wait makes that wait fail and drop them, and an owner that quits
+                // unread counts as not delivered. Mono has no pipe drain; there the owner still
+                // reads a connection that closed before its wait.
+                try { pipe.WaitForPipeDrain(); } catch (PlatformNotSupportedException) { }
                 return true;
             }
             catch
