@@ -16,7 +16,7 @@ namespace PdfTools
         public string Ruta { get; set; } = "";
         public int Paginas { get; set; }
         /// <summary>
-        /// Two-space padding before the count keeps the page count visually apart from the name in
+        /// Four-space padding before the count keeps the page count visually apart from the name in
         /// the list.
         /// </summary>
         public override string ToString() =>

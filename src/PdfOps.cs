@@ -51,7 +51,7 @@ namespace PdfTools
         public static HashSet<int> ParsearRangos(string texto, int total)
         {
             var result = new HashSet<int>();
-            var partes = texto.Split(new[] { ',', ';' }, System.StringSplitOptions.RemoveEmptyEntries);
+            var partes = texto.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var parteRaw in partes)
             {
                 var parte = parteRaw.Trim();
@@ -64,20 +64,20 @@ namespace PdfTools
                     if (rango.Length != 2 ||
                         !int.TryParse(rango[0], out inicio) ||
                         !int.TryParse(rango[1], out fin))
-                        throw new System.FormatException($"'{parte}' no tiene el formato correcto. Usá 'inicio-fin'.");
+                        throw new FormatException($"'{parte}' no tiene el formato correcto. Usá 'inicio-fin'.");
                     if (inicio > fin)
-                        throw new System.FormatException($"En el rango '{parte}' el inicio es mayor que el final.");
+                        throw new FormatException($"En el rango '{parte}' el inicio es mayor que el final.");
                 }
                 else
                 {
                     if (!int.TryParse(parte, out inicio))
-                        throw new System.FormatException($"'{parte}' no es un número de página válido.");
+                        throw new FormatException($"'{parte}' no es un número de página válido.");
                     fin = inicio;
                 }
                 // Checks the low and high ends together, so "0" and "8-12" on a 10-page PDF are
                 // rejected.
                 if (inicio < 1 || fin > total)
-                    throw new System.FormatException($"'{parte}' está fuera del rango (el PDF tiene {total} páginas).");
+                    throw new FormatException($"'{parte}' está fuera del rango (el PDF tiene {total} páginas).");
                 for (int p = inicio; p <= fin; p++) result.Add(p);
             }
 
